@@ -1,0 +1,11 @@
+using System;
+
+namespace Brimerel.DRARIVEL.AI.AIEngine
+{
+    public interface IAIEngine
+    {
+        string ProgramName { get; }
+
+        Version ProgramVersion { get; }
+    }
+}

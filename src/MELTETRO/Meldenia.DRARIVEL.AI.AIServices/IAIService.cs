@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace Brimerel.DRARIVEL.AI.AIServices
+{
+    [ServiceContract]
+    public interface IAIService
+    {
+        [OperationContract]
+        DeviceIdentification GetDeviceIdentification();
+    }
+}
