@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Brimerel.DRARIVEL.AI.AIServices;
@@ -55,7 +56,7 @@ namespace Brimerel.DRARIVEL.AI.AIServer.Tests
             finally
             {
                 pid = File.ReadAllText(lockFile).Trim();
-                server.Start("kill", "-TERM " + pid).WaitForExit();
+                Process.Start("kill", "-TERM " + pid).WaitForExit();
             }
             for (var tries = 0; tries < 40 && Directory.Exists("/proc/" + pid); tries++) Thread.Sleep(250);
             Assert.False(Directory.Exists("/proc/" + pid));
