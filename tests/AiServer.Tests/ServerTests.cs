@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Brimerel.DRARIVEL.AI.AIServices;
 using Xunit;
@@ -60,6 +62,28 @@ namespace Brimerel.DRARIVEL.AI.AIServer.Tests
             }
             for (var tries = 0; tries < 40 && Directory.Exists("/proc/" + pid); tries++) Thread.Sleep(250);
             Assert.False(Directory.Exists("/proc/" + pid));
+        }
+
+        [Fact]
+        public void ServiceModeEndsWithTheErrorInTheLogWhenItsPortIsTaken()
+        {
+            var server = new ServerCopy();
+            server.Setting("consoleApp").SetAttributeValue("value", "false");
+            var listener = new TcpListener(IPAddress.Any, server.Port);
+            listener.Start();
+            using (var process = server.Start("mono-service", "--no-daemon -l:" + Path.Combine(server.Dir, "AiServer.lock") + " AiServer.exe"))
+            {
+                try
+                {
+                    Assert.True(process.WaitForExit(30000));
+                    Assert.Contains("address already in use", File.ReadAllText(server.LogPath), StringComparison.OrdinalIgnoreCase);
+                }
+                finally
+                {
+                    listener.Stop();
+                    if (!process.HasExited) process.Kill();
+                }
+            }
         }
 
         [Fact]

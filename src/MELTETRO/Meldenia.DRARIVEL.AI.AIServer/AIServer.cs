@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Brimerel.DRARIVEL.AI.AIServices;
 using System.ServiceModel;
@@ -22,11 +23,12 @@ namespace Brimerel.DRARIVEL.AI.AIServer
             // Set the tracking variable to signal the service is running
             _serviceRunning = true;
 
-            // Start the service asynchrounously
+            // Start the service asynchrounously; if the host fails, its exception ends the service
+            // as an unhandled exception, written to the log as in console mode
             Task.Run(() =>
             {
                 return RunAIService();
-            });
+            }).ContinueWith(t => new Thread(() => { throw t.Exception; }).Start(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         protected override void OnStop()

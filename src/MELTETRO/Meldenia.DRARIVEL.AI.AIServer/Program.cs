@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
@@ -71,7 +72,7 @@ namespace Brimerel.DRARIVEL.AI.AIServer
             {
                 var gateways = from nics in NetworkInterface.GetAllNetworkInterfaces()
                                from props in nics.GetIPProperties().GatewayAddresses
-                               where nics.OperationalStatus == OperationalStatus.Up
+                               where nics.OperationalStatus == OperationalStatus.Up && props.Address.AddressFamily == AddressFamily.InterNetwork
                                select props.Address.ToString();
 
                 var addr = netif.GetIPProperties().GatewayAddresses;
