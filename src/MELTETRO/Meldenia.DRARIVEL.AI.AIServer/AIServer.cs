@@ -40,13 +40,13 @@ namespace Brimerel.DRARIVEL.AI.AIServer
 
         private async Task RunAIService()
         {
-            using (var aiService = new ServiceHost(_service))
+            using (var aiServiceHost = new ServiceHost(_service))
             {
                 // Define the service endpoint to be used to access the Automation Interface
-                Helpers.LaunchService(aiService, this._service);
+                Helpers.LaunchService(aiServiceHost, this._service);
 
                 // Open the service
-                aiService.Open();
+                aiServiceHost.Open();
 
                 while (_serviceRunning)
                     // Keep the service open while the _serviceRunning flag is true

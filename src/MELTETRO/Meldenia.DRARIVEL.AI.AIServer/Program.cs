@@ -236,28 +236,28 @@ namespace Brimerel.DRARIVEL.AI.AIServer
                 // Service host is using a service contract interface, which is exposed on the URI
                 // defined by host Base Addresses element in the Config file
                 // "?wsdl" must match the mex endpoint address in the config file
-                using (var aiService1 = new ServiceHost((BaseAIService)aiService))
+                using (var aiServiceHost = new ServiceHost(aiService))
                 {
                     // Define the service endpoint to be used to access the Automation Interface
-                    Helpers.LaunchService(aiService1, (BaseAIService)aiService);
+                    Helpers.LaunchService(aiServiceHost, aiService);
 
                     // Open the service
-                    aiService1.Open();
+                    aiServiceHost.Open();
 
                     // Tell to user what the service is running
-                    if (aiService1.BaseAddresses.Count() == 1)
+                    if (aiServiceHost.BaseAddresses.Count() == 1)
                     {
                         Console.WriteLine("Found 1 host address.");
                     }
-                    else if (aiService1.BaseAddresses.Count() > 1)
+                    else if (aiServiceHost.BaseAddresses.Count() > 1)
                     {
-                        Console.WriteLine("Found {0} host addresses. Using the first.", aiService1.BaseAddresses.Count());
+                        Console.WriteLine("Found {0} host addresses. Using the first.", aiServiceHost.BaseAddresses.Count());
                     }
                     else
                     {
                         Console.WriteLine("No address defined in the configuration file.");
                     }
-                    Console.WriteLine("Running AI Server on {0}", aiService1.BaseAddresses[0]);
+                    Console.WriteLine("Running AI Server on {0}", aiServiceHost.BaseAddresses[0]);
 
                     Console.WriteLine("Started initializing AI Server...");
 
