@@ -18,7 +18,6 @@ using System.Threading;
 using System.Xml.Linq;
 using Brimerel.DRARIVEL.AI.AIEngine;
 using Brimerel.DRARIVEL.AI.AIServices;
-using EndpointAddress = System.ServiceModel.EndpointAddress;
 
 namespace Brimerel.DRARIVEL.AI.AIServer
 {
@@ -74,8 +73,6 @@ namespace Brimerel.DRARIVEL.AI.AIServer
                                from props in nics.GetIPProperties().GatewayAddresses
                                where nics.OperationalStatus == OperationalStatus.Up && props.Address.AddressFamily == AddressFamily.InterNetwork
                                select props.Address.ToString();
-
-                var addr = netif.GetIPProperties().GatewayAddresses;
 
                 if (gateways.FirstOrDefault() != null)
                 {
