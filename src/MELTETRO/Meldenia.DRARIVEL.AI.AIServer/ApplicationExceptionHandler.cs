@@ -59,7 +59,7 @@ namespace Brimerel.DRARIVEL.AI.AIServer
 
             if (aggEx != null)
             {
-                if (aggEx != null) foreach (var innerEx in aggEx.InnerExceptions) HandleException(innerEx);
+                foreach (var innerEx in aggEx.InnerExceptions) HandleException(innerEx);
             }
             else
             {
