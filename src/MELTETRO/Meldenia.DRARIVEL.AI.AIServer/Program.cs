@@ -157,7 +157,7 @@ namespace Brimerel.DRARIVEL.AI.AIServer
                 String aiType = String.Empty;
                 String consoleCommand = String.Empty;
                 String aiDevice = String.Empty;
-                String statusType = String.Empty;
+                String statusEventTimer = String.Empty;
 
                 // Get the Ai engine type to use
                 if (appSettings.AllKeys.Contains("aiType"))
@@ -183,8 +183,8 @@ namespace Brimerel.DRARIVEL.AI.AIServer
                 // Helper element what application start mode
                 if (appSettings.AllKeys.Contains("statusEventTimer"))
                 {
-                    statusType = appSettings["statusEventTimer"].ToLower();
-                    Console.WriteLine("   statusEventTimer:\t" + statusType);
+                    statusEventTimer = appSettings["statusEventTimer"].ToLower();
+                    Console.WriteLine("   statusEventTimer:\t" + statusEventTimer);
                 }
                 else
                 {
